@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using AvatarPlatformer;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AvatarPlatformer.Tests
+{
+    /// <summary>
+    /// Starts the real Game1 with a virtual Xbox pad attached through SDL, and steps it frame by
+    /// frame as MonoGame's own run loop does: SDL's events first, then one tick.
+    /// </summary>
+    public sealed class GameRunner : IDisposable
+    {
+        const string Sdl = "libSDL2-2.0.so.0";
+        [DllImport(Sdl)] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+        [DllImport(Sdl)] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
+        [DllImport(Sdl)] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+        [DllImport(Sdl)] static extern void SDL_JoystickClose(IntPtr joystick);
+        [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+
+        // A virtual game controller maps its buttons in SDL's order: A first, the D-pad last.
+        public const int A = 0, DPadLeft = 13, DPadRight = 14;
+        const int LeftStickX = 0;
+
+        public readonly Game1 Game;
+        public readonly string Home;
+        readonly int padIndex;
+        readonly IntPtr pad;
+        readonly object platform;
+        readonly MethodInfo pumpEvents;
+
+        public GameRunner(string home = null)
+        {
+            Home = home ?? Directory.CreateTempSubdirectory("avatarplatformer").FullName;
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Game = new Game1();
+            padIndex = SDL_JoystickAttachVirtual(1, 6, 15, 0);
+            pad = SDL_JoystickOpen(padIndex);
+            platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+            // One update for each tick, each of the target's length, however slow this machine is.
+            Game.MaxElapsedTime = Game.TargetElapsedTime;
+            Game.RunOneFrame();
+        }
+
+        public Player Player { get { return Game.player; } }
+
+        public void Button(int button, bool down)
+        {
+            SDL_JoystickSetVirtualButton(pad, button, (byte)(down ? 1 : 0));
+        }
+
+        public void Stick(float x)
+        {
+            SDL_JoystickSetVirtualAxis(pad, LeftStickX, (short)(x * 32767));
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                pumpEvents.Invoke(platform, null);
+                Game.Tick();
+            }
+        }
+
+        /// <summary>A fresh press of A: down for one frame, then up for one.</summary>
+        public void Jump()
+        {
+            Button(A, true);
+            Frames(1);
+            Button(A, false);
+            Frames(1);
+        }
+
+        /// <summary>Puts the player at rest with the feet at the given point.</summary>
+        public void Place(float x, float y)
+        {
+            Player.position = new Vector3(x, y, 0);
+            Player.velocity = Vector3.Zero;
+        }
+
+        /// <summary>The names of the cues that the audio engine is playing.</summary>
+        public List<string> PlayingCues()
+        {
+            object engine = typeof(Game1).GetField("audioEngine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
+            var cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
+            return cues.Select(cue => cue.Name).ToList();
+        }
+
+        public void Dispose()
+        {
+            SDL_JoystickClose(pad);
+            SDL_JoystickDetachVirtual(padIndex);
+            pumpEvents.Invoke(platform, null);
+            Game.Dispose();
+            // Disposing a game shuts OpenAL down but leaves MonoGame believing it is up, which
+            // would leave the next test's game without sound.
+            FieldInfo soundState = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
+            soundState.SetValue(null, Enum.ToObject(soundState.FieldType, 0));
+        }
+    }
+}
