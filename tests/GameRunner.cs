@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using AvatarPlatformer;
@@ -19,12 +20,30 @@ namespace AvatarPlatformer.Tests
     public sealed class GameRunner : IDisposable
     {
         const string Sdl = "libSDL2-2.0.so.0";
-        [DllImport(Sdl)] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+        [DllImport(Sdl)] static extern int SDL_JoystickAttachVirtualEx(ref VirtualJoystickDesc desc);
         [DllImport(Sdl)] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
         [DllImport(Sdl)] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
         [DllImport(Sdl)] static extern void SDL_JoystickClose(IntPtr joystick);
         [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+
+        [StructLayout(LayoutKind.Sequential)]
+        struct VirtualJoystickDesc
+        {
+            public ushort version, type, naxes, nbuttons, nhats, vendorId, productId, padding;
+            public uint buttonMask, axisMask;
+            public IntPtr name, userdata, update, setPlayerIndex, rumble, rumbleTriggers, setLed, sendEffect;
+        }
+
+        delegate int RumbleCallback(IntPtr userdata, ushort low, ushort high);
+        static readonly RumbleCallback onRumble = (userdata, low, high) =>
+        {
+            Rumble = new Vector2(low, high) / 65535f;
+            return 0;
+        };
+
+        /// <summary>The strength of the pad's two motors, as the game last set them.</summary>
+        public static Vector2 Rumble;
 
         // A virtual game controller maps its buttons in SDL's order: A first, the D-pad last.
         public const int A = 0, DPadLeft = 13, DPadRight = 14;
@@ -42,7 +61,9 @@ namespace AvatarPlatformer.Tests
             Home = home ?? Directory.CreateTempSubdirectory("avatarplatformer").FullName;
             Environment.SetEnvironmentVariable("HOME", Home);
             Game = new Game1();
-            padIndex = SDL_JoystickAttachVirtual(1, 6, 15, 0);
+            Rumble = Vector2.Zero;
+            var desc = new VirtualJoystickDesc { version = 1, type = 1, naxes = 6, nbuttons = 15, rumble = Marshal.GetFunctionPointerForDelegate(onRumble) };
+            padIndex = SDL_JoystickAttachVirtualEx(ref desc);
             pad = SDL_JoystickOpen(padIndex);
             platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -52,6 +73,16 @@ namespace AvatarPlatformer.Tests
         }
 
         public Player Player { get { return Game.player; } }
+
+        /// <summary>A home whose save file holds the given highest level.</summary>
+        public static string HomeWithSave(int highestLevel)
+        {
+            string home = Directory.CreateTempSubdirectory("avatarplatformer").FullName;
+            string folder = Directory.CreateDirectory(Path.Combine(home, "SavedGames", "ADB Save Data")).FullName;
+            using (Stream stream = File.Create(Path.Combine(folder, "savegame.sav")))
+                new XmlSerializer(typeof(SaveGame.GameData)).Serialize(stream, new SaveGame.GameData { highestLevel = highestLevel });
+            return home;
+        }
 
         public void Button(int button, bool down)
         {
