@@ -69,6 +69,8 @@ namespace AvatarPlatformer
                                                                         screenWidth / screenHeight,
                                                                         nearPlane,
                                                                         farPlane);
+            backBufferWidth = screenWidth;
+            backBufferHeight = screenHeight;
             
             this.game = game;
         }
@@ -344,6 +346,12 @@ namespace AvatarPlatformer
             //Create the new 3D view matrix from the position
             //Use the first position as the target - this can get jumpy.
             ViewMatrix = Matrix.CreateLookAt(new Vector3(Position.X, Position.Y, Position.Z), new Vector3(Position.X, Position.Y, 0), Vector3.Up);
+
+            //The world seen at the plane Z = 0, finalZoom away, is half the distance over the projection's scale either side of the camera
+            float halfWidth = finalZoom / ProjectionMatrix.M11;
+            float halfHeight = finalZoom / ProjectionMatrix.M22;
+            viewArea = new Rectangle((int)(Position.X - halfWidth) - VIEW_AREA_PADDING_HOR, (int)(Position.Y - halfHeight) - VIEW_AREA_PADDING_VER,
+                (int)(halfWidth * 2) + VIEW_AREA_PADDING_HOR * 2, (int)(halfHeight * 2) + VIEW_AREA_PADDING_VER * 2);
         }
     }
 }
