@@ -7,9 +7,11 @@ namespace Microsoft.Xna.Framework.Storage
 {
     public sealed class StorageDevice
     {
+        private static readonly StorageDevice local = new StorageDevice();
+
         public static IAsyncResult BeginShowSelector(AsyncCallback callback, object state)
         {
-            return new CompletedAsyncResult(new StorageDevice(), callback, state);
+            return new CompletedAsyncResult(local, callback, state);
         }
 
         public static StorageDevice EndShowSelector(IAsyncResult result)

@@ -112,6 +112,15 @@ namespace AvatarPlatformer.Tests
             Frames(1);
         }
 
+        /// <summary>Runs right from the given point on the floor until a hazard faints the player.</summary>
+        public void RunIntoHazard(float x)
+        {
+            Place(x, -416);
+            Stick(1);
+            for (int i = 0; i < 20 && Player.faintTimer == 0; i++)
+                Frames(1);
+        }
+
         /// <summary>Puts the player at rest with the feet at the given point.</summary>
         public void Place(float x, float y)
         {

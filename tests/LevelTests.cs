@@ -71,9 +71,7 @@ namespace AvatarPlatformer.Tests
 
                 run.Frames(60);
                 Assert.Equal(0, run.Player.faintTimer);
-                run.Place(run.Game.sawsone[0].position.X - 40, Floor);
-                run.Stick(1);
-                run.Frames(10);
+                run.RunIntoHazard(run.Game.sawsone[0].position.X - 40);
                 Assert.True(run.Player.faintTimer > 0);
             }
         }
@@ -86,7 +84,8 @@ namespace AvatarPlatformer.Tests
                 Assert.Equal(1, run.Game.level);
                 run.Place(37 * 32 - 10, Floor);
                 run.Stick(1);
-                run.Frames(10);
+                for (int i = 0; i < 10 && run.Game.gameState == "level"; i++)
+                    run.Frames(1);
                 Assert.Equal("winning", run.Game.gameState);
                 Assert.Contains("door", run.PlayingCues());
                 Assert.Equal(AnimationType.Winning, run.Player.CurrentAnimation);
@@ -125,10 +124,7 @@ namespace AvatarPlatformer.Tests
         {
             using (var run = new GameRunner())
             {
-                run.Place(430, Floor);
-                run.Stick(1);
-                for (int i = 0; i < 10 && run.Player.faintTimer == 0; i++)
-                    run.Frames(1);
+                run.RunIntoHazard(430);
                 run.Frames(1);
                 Assert.InRange(GameRunner.Rumble.X, 0.2f, 0.34f);
                 Assert.Equal(GameRunner.Rumble.X, GameRunner.Rumble.Y);

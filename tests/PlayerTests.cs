@@ -141,10 +141,7 @@ namespace AvatarPlatformer.Tests
         {
             using (var run = new GameRunner())
             {
-                run.Place(430, Floor);
-                run.Stick(1);
-                for (int i = 0; i < 10 && run.Player.faintTimer == 0; i++)
-                    run.Frames(1);
+                run.RunIntoHazard(430);
                 Assert.Contains("death", run.PlayingCues());
                 Assert.Equal(AnimationType.Die, run.Player.CurrentAnimation);
                 run.Stick(0);
