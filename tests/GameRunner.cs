@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using AvatarPlatformer;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -46,7 +45,7 @@ namespace AvatarPlatformer.Tests
         public static Vector2 Rumble;
 
         // A virtual game controller maps its buttons in SDL's order: A first, the D-pad last.
-        public const int A = 0, DPadLeft = 13, DPadRight = 14;
+        public const int A = 0, DPadLeft = 13;
         const int LeftStickX = 0;
 
         public readonly Game1 Game;
