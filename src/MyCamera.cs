@@ -147,7 +147,7 @@ namespace AvatarPlatformer
             // keeps sprites from shimmering between pixels.
             transform =
                 Matrix.CreateTranslation(new Vector3(-(int)finalPosition.X, -(int)finalPosition.Y, 0)) *
-                           Matrix.CreateScale(new Vector3(finalZoom, finalZoom, 0)) *
+                           Matrix.CreateScale(new Vector3(NORMAL_ZOOM / finalZoom, NORMAL_ZOOM / finalZoom, 0)) *
                            Matrix.CreateRotationZ(Rotation) *
                            Matrix.CreateTranslation(new Vector3(backBufferWidth / 2, backBufferHeight / 2, 0)) *
                             Matrix.CreateTranslation(new Vector3((int)shakeOffset.X, (int)shakeOffset.Y, 0));

@@ -347,14 +347,14 @@ namespace AvatarPlatformer
                                         {
                                             game.soundBank.PlayCue("jump1");
                                             velocity.Y = 20;
-                                            velocity.X = -6;
+                                            velocity.X = 6;
                                         }
                                     }
                                 }
                             }
                             playerrect = new Rectangle((int)position.X - 10, (int)position.Y, 20, 60);
                         }
-                        else if (game.levelArray[row, column] == 39)
+                        else if (game.levelArray[row, column] == 49)
                         {
                             if (tilerectangle.Intersects(playerrect) && position.X > (column * 32) + 5 && velocity.Y > MOVE_SPEED * 1.75f)
                             {
@@ -698,7 +698,7 @@ namespace AvatarPlatformer
                     }
                     else
                     {
-                        if (CurrentAnimation != AnimationType.Slide)
+                        if (CurrentAnimation != AnimationType.Idle)
                         {
                             CurrentAnimation = AnimationType.Idle;
                         }
@@ -723,7 +723,7 @@ namespace AvatarPlatformer
                 }
                 else
                 {
-                    if (CurrentAnimation != AnimationType.Winning)
+                    if (CurrentAnimation != AnimationType.Fall)
                     {
                         CurrentAnimation = AnimationType.Fall;
                     }
@@ -750,6 +750,8 @@ namespace AvatarPlatformer
         /// </summary>
         public void customDraw()
         {
+            // Between UnloadAvatar and the avatar's callback there is no model to draw.
+            if (AvatarModel == null) { return; }
             float drawAlong = leftRight;
             // While clinging to a wall the model is turned 180 degrees to face away from it.
             if (onwall&&!onGround) 

@@ -85,7 +85,7 @@ namespace AvatarPlatformer
                 return;
             try
             {
-                StorageContainer container = OpenContainer(storageDevice,"ADB Save Data");
+                using StorageContainer container = OpenContainer(storageDevice,"ADB Save Data");
                 // Create the file.
                 const string filename = "savegame.sav";
 
@@ -93,7 +93,7 @@ namespace AvatarPlatformer
                 if (container.FileExists(filename))
                     container.DeleteFile(filename);
 
-                System.IO.Stream stream = container.CreateFile(filename);
+                using System.IO.Stream stream = container.CreateFile(filename);
 
                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(GameData));
                 serializer.Serialize(stream, gameData);
@@ -126,7 +126,7 @@ namespace AvatarPlatformer
                 return;
             try
             {
-                StorageContainer container = OpenContainer(storageDevice, "ADB Save Data");
+                using StorageContainer container = OpenContainer(storageDevice, "ADB Save Data");
                 // Create the file.
                 const string filename = "savegame.sav";
 
@@ -139,7 +139,7 @@ namespace AvatarPlatformer
                     return;
                 }
 
-                System.IO.Stream stream = container.OpenFile(filename, System.IO.FileMode.Open);
+                using System.IO.Stream stream = container.OpenFile(filename, System.IO.FileMode.Open);
 
                 System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(GameData));
                 GameData data = (GameData)serializer.Deserialize(stream);

@@ -105,6 +105,9 @@ namespace AvatarPlatformer.Tests
 
                 Vector2 centre = Vector2.Transform(Game1.Camera.finalPosition, Game1.Camera.getTransformation());
                 Assert.Equal(new Vector2(640, 360), centre);
+                // At the normal zoom a world unit is one pixel.
+                Vector2 right = Vector2.Transform(Game1.Camera.finalPosition + new Vector2(100, 0), Game1.Camera.getTransformation());
+                Assert.Equal(new Vector2(740, 360), right);
             }
         }
 

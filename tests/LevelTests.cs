@@ -117,6 +117,15 @@ namespace AvatarPlatformer.Tests
                 Assert.Equal(1, run.Game.highestLevel);
                 Assert.False(run.Game.faller[0].alive);
             }
+            // A corrupt save opens level 1 and leaves the file closed for the next save.
+            string home = GameRunner.HomeWithSave(2);
+            string file = Path.Combine(home, "SavedGames", "ADB Save Data", "savegame.sav");
+            File.WriteAllText(file, "<GameData>");
+            using (var run = new GameRunner(home))
+            {
+                Assert.Equal(1, run.Game.level);
+                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            }
         }
 
         [Fact]

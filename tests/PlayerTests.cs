@@ -133,6 +133,19 @@ namespace AvatarPlatformer.Tests
                 Assert.Equal(-348, highest);
                 run.Frames(60);
                 Assert.Equal(Floor, run.Player.position.Y);
+
+                // A ceiling slope (tile 49) that rises to the right: 10 pixels into it, it is 10 higher.
+                run.Game.levelArray[9, 10] = 49;
+                run.Place(330, Floor);
+                run.Frames(1);
+                run.Jump();
+                highest = Floor;
+                for (int i = 0; i < 20; i++)
+                {
+                    run.Frames(1);
+                    highest = Math.Max(highest, run.Player.position.Y);
+                }
+                Assert.Equal(-338, highest);
             }
         }
 
@@ -159,16 +172,23 @@ namespace AvatarPlatformer.Tests
         {
             using (var run = new GameRunner())
             {
+                var clips = (CustomAvatarAnimationPlayer[])typeof(Player).GetField("customAnimations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Player);
+                // Standing still plays the idle clip on from where it was.
+                run.Frames(10);
+                Assert.Equal(AnimationType.Idle, run.Player.CurrentAnimation);
+                Assert.True(clips[(int)AnimationType.Idle].CurrentPosition > TimeSpan.FromMilliseconds(100));
                 run.Stick(1);
                 run.Frames(70);
                 Assert.Equal(AnimationType.Run, run.Player.CurrentAnimation);
-                var clips = (CustomAvatarAnimationPlayer[])typeof(Player).GetField("customAnimations", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Player);
                 // Seventy frames of 16 ms are past the one second clip, which started again.
                 Assert.InRange(clips[(int)AnimationType.Run].CurrentPosition, TimeSpan.FromMilliseconds(1), TimeSpan.FromMilliseconds(300));
                 run.Jump();
                 Assert.Equal(AnimationType.Jump, run.Player.CurrentAnimation);
                 run.Frames(33);
                 Assert.Equal(AnimationType.Fall, run.Player.CurrentAnimation);
+                run.Frames(5);
+                Assert.Equal(AnimationType.Fall, run.Player.CurrentAnimation);
+                Assert.True(clips[(int)AnimationType.Fall].CurrentPosition > TimeSpan.FromMilliseconds(50));
             }
         }
     }
