@@ -120,32 +120,28 @@ namespace AvatarPlatformer.Tests
                 run.Frames(20);
                 Assert.Equal(Floor, run.Player.position.Y);
 
-                run.Place(304, Floor);
-                run.Frames(1);
-                run.Jump();
-                float highest = Floor;
-                for (int i = 0; i < 20; i++)
+                // The highest the feet reach in a jump from the floor at x.
+                float HighestJumpFrom(float x)
                 {
+                    run.Place(x, Floor);
                     run.Frames(1);
-                    highest = Math.Max(highest, run.Player.position.Y);
+                    run.Jump();
+                    float highest = Floor;
+                    for (int i = 0; i < 20; i++)
+                    {
+                        run.Frames(1);
+                        highest = Math.Max(highest, run.Player.position.Y);
+                    }
+                    return highest;
                 }
                 // The ceiling's lowest edge is at -288 and the player is 60 tall.
-                Assert.Equal(-348, highest);
+                Assert.Equal(-348, HighestJumpFrom(304));
                 run.Frames(60);
                 Assert.Equal(Floor, run.Player.position.Y);
 
                 // A ceiling slope (tile 49) that rises to the right: 10 pixels into it, it is 10 higher.
                 run.Game.levelArray[9, 10] = 49;
-                run.Place(330, Floor);
-                run.Frames(1);
-                run.Jump();
-                highest = Floor;
-                for (int i = 0; i < 20; i++)
-                {
-                    run.Frames(1);
-                    highest = Math.Max(highest, run.Player.position.Y);
-                }
-                Assert.Equal(-338, highest);
+                Assert.Equal(-338, HighestJumpFrom(330));
             }
         }
 
