@@ -275,8 +275,8 @@ namespace AvatarPlatformer
             onwall = false;
             // Collision box is 20 wide and centred on position.X, 60 tall, upward from the feet.
             Rectangle playerrect = new Rectangle((int)position.X - 10, (int)position.Y, 20, 60);
-            int tilesokottain = game.levelArray.GetLength(0);
-            int tilesolevypuolelle = game.levelArray.GetLength(1);
+            int tileRows = game.levelArray.GetLength(0);
+            int tileColumns = game.levelArray.GetLength(1);
             // Only a 6x6 tile window around the player is tested. Row indices are the negated Y.
             // For example, Y = -200 gives (-152)/32 = -4 with truncation, so the window starts at
             // row 4. Any positive result is clamped to row 0.
@@ -287,8 +287,8 @@ namespace AvatarPlatformer
             int lowerright_row = topleft_row + 6;
             int lowerright_column = topleft_column + 6;
             // Clamped to the array size so the window never indexes past the level's edge.
-            if (lowerright_row > tilesokottain) lowerright_row = tilesokottain;
-            if (lowerright_column > tilesolevypuolelle) lowerright_column = tilesolevypuolelle;
+            if (lowerright_row > tileRows) lowerright_row = tileRows;
+            if (lowerright_column > tileColumns) lowerright_column = tileColumns;
             sliding = false;
             for (int row = topleft_row; row < lowerright_row; row++)
             {
