@@ -19,7 +19,7 @@ namespace AvatarPlatformer
         private Vector2 targetPosition = Vector2.Zero; // Target position for the camera to get to
         public Vector2 finalPosition = Vector2.Zero;
         public float targetZoom = NORMAL_ZOOM; // Binding property for the zoom level the camera should be
-        public float finalZoom = 500f;
+        public float finalZoom = NORMAL_ZOOM;
         private Vector2 overridePosition = Vector2.Zero;
         private float overrideZoom = 1f; //The zoom to use when the camera is overridden - won't override unless another override method is called
         private float overrideROC = 0.05f; //The val to change the override lerp value by each frame to reach or drop off the override
@@ -105,7 +105,7 @@ namespace AvatarPlatformer
         /// <summary>
         /// Target Position property
         /// </summary>
-        public Vector2 Position2
+        public Vector2 TargetPosition
         {
             get { return targetPosition; }
             set { targetPosition = value; }
@@ -313,7 +313,7 @@ namespace AvatarPlatformer
                 }
                 // The shake grows with the zoom. For example, an intensity of 10 at a zoom of 600
                 // gives an offset of 12.
-                shakeOffset *= shakeIntensity * ((float)finalZoom / NORMAL_ZOOM); //Calculate a random shake by using a random direction * the shakeIntensity. The more the zoom, the more the intensity to make sure it's all even.
+                shakeOffset *= shakeIntensity * (finalZoom / NORMAL_ZOOM); //Calculate a random shake by using a random direction * the shakeIntensity. The more the zoom, the more the intensity to make sure it's all even.
                 //Decrease the shake intensity a little
                 shakeIntensity *= -shakeDegredation;
                 //If it's small enough, just cut it off
@@ -325,7 +325,7 @@ namespace AvatarPlatformer
             overridden = false;
 
             //ok gotta get the zoom level so we know what the position limit is now
-            float zoomLevel = (float)finalZoom / (float)NORMAL_ZOOM;
+            float zoomLevel = finalZoom / NORMAL_ZOOM;
 
             //Keep the camera inside the level
             if (finalPosition.Y > -250f * zoomLevel)
@@ -345,7 +345,7 @@ namespace AvatarPlatformer
 
             //Create the new 3D view matrix from the position
             //Use the first position as the target - this can get jumpy.
-            ViewMatrix = Matrix.CreateLookAt(new Vector3(Position.X, Position.Y, Position.Z), new Vector3(Position.X, Position.Y, 0), Vector3.Up);
+            ViewMatrix = Matrix.CreateLookAt(Position, new Vector3(Position.X, Position.Y, 0), Vector3.Up);
 
             //The world seen at the plane Z = 0, finalZoom away, is half the distance over the projection's scale either side of the camera
             float halfWidth = finalZoom / ProjectionMatrix.M11;
