@@ -68,8 +68,7 @@ namespace AvatarPlatformer
                 if (!Microsoft.Xna.Framework.GamerServices.Guide.IsVisible)
                 {
                     // Search for a device.
-                    IAsyncResult result =
-                        StorageDevice.BeginShowSelector(
+                    StorageDevice.BeginShowSelector(
                         new AsyncCallback(FindStorageDevice), "saveRequest");
                 }
             }
@@ -110,8 +109,7 @@ namespace AvatarPlatformer
                 if (!Microsoft.Xna.Framework.GamerServices.Guide.IsVisible)
                 {
                     // Search for a device.
-                    IAsyncResult result =
-                        StorageDevice.BeginShowSelector(
+                    StorageDevice.BeginShowSelector(
                         new AsyncCallback(FindStorageDevice), "loadRequest");
                 }
             }
